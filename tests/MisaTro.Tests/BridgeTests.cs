@@ -75,12 +75,34 @@ namespace MisaTro.Tests
         }
 
         [Fact]
-        public void AbortStopsTheScanAtTheFirstProgressMessage()
+        public void OneScanAtATimeAndAbortStopsIt()
         {
             string dir = Folder("abort", 150, false);
-            JsonElement run = RunScan(dir, true, (bridge, type) => { if (type == "progress") bridge.AbortScan(); });
+            string second = null;
+            JsonElement run = RunScan(dir, true, (bridge, type) =>
+            {
+                if (type != "progress") return;
+                second = bridge.StartScan("custom", dir, true);
+                bridge.AbortScan();
+            });
+            Assert.Equal("", second);
             Assert.Equal("aborted", run.GetProperty("state").GetString());
             Assert.Equal(100, run.GetProperty("scanned").GetInt32());
+        }
+
+        [Fact]
+        public void PageRequestsReachTheWindows()
+        {
+            string opened = null;
+            Bridge bridge = new Bridge(null)
+            {
+                OnOpenScanWindow = (mode, path, force) => opened = mode + "|" + path + "|" + force,
+                OnOpenScanWindowReadonly = id => opened = "details " + id,
+            };
+            bridge.OpenScanWindow("custom", "D:\\work", true);
+            Assert.Equal("custom|D:\\work|True", opened);
+            bridge.OpenScanDetails("run1");
+            Assert.Equal("details run1", opened);
         }
 
         [Fact]
