@@ -78,11 +78,13 @@ namespace MisaTro.AntiMalware
             return JsonSerializer.Serialize(new { name = ResolveDisplayName(), version = BuildInfo.Version });
         }
 
+        /// <summary>The page asks for a scan in a window of its own.</summary>
         public void OpenScanWindow(string mode, string path, bool force)
         {
             OnOpenScanWindow?.Invoke(mode, path, force);
         }
 
+        /// <summary>The page asks for a past run's details in a window.</summary>
         public void OpenScanDetails(string runId)
         {
             OnOpenScanWindowReadonly?.Invoke(runId);
@@ -155,6 +157,7 @@ namespace MisaTro.AntiMalware
             catch (Exception ex) { return ex.Message; }
         }
 
+        /// <summary>The saved USB storage policy.</summary>
         public string GetUsbPolicy()
         {
             return BrateLinSettings.Load().UsbPolicy;
