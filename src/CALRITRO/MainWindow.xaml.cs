@@ -34,14 +34,14 @@ namespace MisaTro.AntiMalware
             try
             {
                 System.Windows.Rect wa = System.Windows.SystemParameters.WorkArea;
-                // Example: on a 1920x1040 work area the width is min(1240, 1766.4) = 1240 and the
-                // height is min(820, 956.8) = 820; the minimum sizes still win on small screens.
-                Width  = Math.Max(MinWidth,  Math.Min(1240d, wa.Width  * 0.92));
-                Height = Math.Max(MinHeight, Math.Min(820d,  wa.Height * 0.92));
                 // Lowers the minimum on screens narrower than it, but never below 760, so the
                 // window can still be wider than a very small display.
                 if (wa.Width  < MinWidth)  MinWidth  = Math.Max(760d, wa.Width  - 20);
                 if (wa.Height < MinHeight) MinHeight = Math.Max(520d, wa.Height - 20);
+                // Example: on a 1920x1040 work area the width is min(1240, 1766.4) = 1240 and the
+                // height is min(820, 956.8) = 820; the minimum sizes still win on small screens.
+                Width  = Math.Max(MinWidth,  Math.Min(1240d, wa.Width  * 0.92));
+                Height = Math.Max(MinHeight, Math.Min(820d,  wa.Height * 0.92));
             }
             catch { }
         }
@@ -54,9 +54,10 @@ namespace MisaTro.AntiMalware
             {
                 var r = MessageBox.Show("A scan is still running.\n\nKeep scanning in the background (minimize), or stop it and close?\n\nYes = keep scanning (minimize)\nNo = stop and close", "MisaTro Anti-Malware", MessageBoxButton.YesNoCancel, MessageBoxImage.Question);
                 // Yes cancels the close and minimises, so the scan keeps running in this process.
-                // No lets the close go ahead, and this handler makes no abort call of its own.
+                // No stops the scan and lets the close go ahead.
                 if (r == MessageBoxResult.Yes) { e.Cancel = true; WindowState = System.Windows.WindowState.Minimized; }
                 else if (r == MessageBoxResult.Cancel) { e.Cancel = true; }
+                else { _bridge.AbortScan(); }
             }
         }
 
