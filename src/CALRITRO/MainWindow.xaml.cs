@@ -78,11 +78,11 @@ namespace MisaTro.AntiMalware
                 // Each request opens its own ScanWindow with its own WebView2 and Bridge, so scans
                 // in those windows are separate from this console's bridge.
                 _bridge.OnOpenScanWindow = (mode, path, force) => Dispatcher.Invoke(() => {
-                    try { var sw = new ScanWindow(mode, path, force); sw.Show(); }
+                    try { new ScanWindow(mode, path, force).Show(); }
                     catch (Exception ex) { MessageBox.Show("Could not start the scan.\n\n" + ex.Message, "MisaTro Anti-Malware"); }
                 });
                 _bridge.OnOpenScanWindowReadonly = (runId) => Dispatcher.Invoke(() => {
-                    try { var sw = new ScanWindow(runId); sw.Show(); }
+                    try { new ScanWindow(runId).Show(); }
                     catch (Exception ex) { MessageBox.Show("Could not open the scan details.\n\n" + ex.Message, "MisaTro Anti-Malware"); }
                 });
                 // The bridge must be registered before the first navigation so page scripts can

@@ -87,7 +87,7 @@ namespace MisaTro.AntiMalware
         {
             // A missing or empty runtime version string leads to the install message; any other
             // failure leads to the restart advice. Both include the exception text.
-            string v; if (!RuntimeInstalled(out v)) return "This app needs the Microsoft Edge WebView2 Runtime.\n\nInstall it (bundled in the full installer), then reopen.\n\nDetails: " + ex.Message;
+            if (!RuntimeInstalled(out _)) return "This app needs the Microsoft Edge WebView2 Runtime.\n\nInstall it (bundled in the full installer), then reopen.\n\nDetails: " + ex.Message;
             return "The protection console could not start its display engine.\n\nPlease close and reopen MisaTro. If it keeps happening, restart the PC.\n\nDetails: " + ex.Message;
         }
     }
