@@ -1,7 +1,7 @@
 namespace BrateLin.Engine
 {
     /// <summary>
-    /// Điều C-3 (PHAT-TRIEN-CHANGELOG mục 7): nhãn "bằng chứng" cho một hành
+    /// Nhãn "bằng chứng" cho một hành
     /// động phá hoại. NGUỒN DUY NHẤT QUYẾT ĐỊNH hành động phá hoại là
     /// <see cref="VerdictEngine.AssertDestructive"/> — KHÔNG phải cờ (Injected/
     /// CodefxCoderInjection) ở <see cref="ThreatCandidate"/>.
@@ -10,7 +10,7 @@ namespace BrateLin.Engine
     {
         /// <summary>
         /// Đoán chừng (chuỗi chữ ký giống shellcode, packer-section, ...) —
-        /// KHÔNG bao giờ được hạ/quarantine/kill, kể cả trong Test Mode (Điều 4.3).
+        /// KHÔNG bao giờ được hạ/quarantine/kill, kể cả trong Test Mode.
         /// </summary>
         HeuristicGuess,
         /// <summary>

@@ -1,7 +1,7 @@
 namespace BrateLin.Engine
 {
     /// <summary>
-    /// Phiên bản engine (BIG_FEATURE.md phần 1 mục 12) — hiển thị ở about/settings
+    /// Phiên bản engine — hiển thị ở about/settings
     /// screen. Không có điều kiện biên dịch debug/release.
     /// </summary>
     public static class BuildInfo

@@ -1,7 +1,7 @@
 namespace BrateLin.Engine
 {
     /// <summary>
-    /// Điều C-3: hành động phá hoại — chỉ được chạy nếu
+    /// Hành động phá hoại — chỉ được chạy nếu
     /// <see cref="VerdictEngine.AssertDestructive"/> cho phép
     /// (bằng chứng = <see cref="ActionEvidence.EngineDetection"/>).
     /// </summary>
@@ -14,7 +14,7 @@ namespace BrateLin.Engine
         Kill,
         Quarantine,
         ForceUnlock,
-        /// <summary>Điều 3.5: gỡ/vô hiệu hoá persistence nguy hiểm đã xác định
+        /// <summary>Gỡ/vô hiệu hoá persistence nguy hiểm đã xác định
         /// (Run key, Startup folder, scheduled task, service). Chạy TRƯỚC khi
         /// kill tiến trình — nếu không, watchdog tái sinh nó ngay sau đó.</summary>
         StartupRemove,
